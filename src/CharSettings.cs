@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds a character's chosen ids; SetValues overwrites all three at once.
+/// </summary>
+public class CharSettings : MonoBehaviour {
+
+
+    public int characterID;
+    public int weaponID;
+    public int shieldID;
+
+	// Use this for initialization
+	void Start () {
+   
+	}
+
+    /// <summary>
+    /// Parameters map in order to characterID, weaponID and shieldID.
+    /// </summary>
+    public void SetValues(int _characterD, int _whieldID, int _shieldID) {
+        characterID   = _characterD;
+        weaponID      = _whieldID;
+        shieldID      = _shieldID; 
+    }
+}
