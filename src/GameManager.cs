@@ -1298,7 +1298,7 @@ public class GameManager : MonoBehaviour
 
 		}
 
-		Preferences.SetInt("kills", kills);
+		Preferences.SetInt("kill", kills);
 
 		Timer.instance.SaveTime();
 
