@@ -60,7 +60,6 @@ public static class Arena
         gm.pausePanel = Panel("pausePanel", canvas, true);
         gm.pausePanel.gameObject.SetActive(false);
         Btn("Resume", gm.pausePanel.transform, () => gm.SetPaused(false));
-        Btn("Restart", gm.pausePanel.transform, gm.RestartGame);
         Btn("Exit", gm.pausePanel.transform, gm.ExitGame);
         gm.ExitPanel = Panel("ExitPanel", canvas, true).gameObject;
         gm.ExitPanel.SetActive(false);
