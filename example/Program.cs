@@ -76,7 +76,7 @@ string Play(List<string> words)
             return After("ok");
         case "enter" when words.Count == 0:
         case "leave" when words.Count == 0:
-            var gate = Host.All<ArenaGate>().First(g => g.exit == (command == "leave")).gameObject;
+            var gate = Find(new List<string> { command == "leave" ? "exit" : "entrance" });
             foreach (var enemy in GameObject.FindGameObjectsWithTag("Enemy"))
                 Host.Touch(enemy, gate);
             return After("ok");

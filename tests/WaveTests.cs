@@ -86,7 +86,7 @@ public class WaveTests : ArenaTest
         PlayerPrefs.SetInt("player_weapon0", 0);
         Load();
         StartWave(10);
-        Assert.True(Host.All<Invector.vHUDController>().First().attackButton.gameObject.activeSelf);
+        Assert.True(Invector.vHUDController.instance.attackButton.gameObject.activeSelf);
         Enemies[0].GetComponent<vCharacter>().TakeDamage(999);
         Assert.False(Game.isWaveFinished());
         KillAll();
@@ -96,7 +96,7 @@ public class WaveTests : ArenaTest
         Assert.Equal("REWARD: 200 GOLD", Game.earnedText.text);
         Assert.Equal(200, Gold);
         Assert.True(Shown("completePanel"));
-        Assert.False(Host.All<Invector.vHUDController>().First().attackButton.gameObject.activeSelf);
+        Assert.False(Invector.vHUDController.instance.attackButton.gameObject.activeSelf);
         Assert.Equal(Spine(Player), Hands(Player).rightWeapon.transform.parent);
     }
 
