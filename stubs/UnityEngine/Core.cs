@@ -112,17 +112,40 @@ namespace UnityEngine
     }
 
     // Kept in memory for the life of the process.
+    // Kept between runs in the plain text file PlayerPrefs.txt in the working directory: one "type<tab>key<tab>value" a line.
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        const string path = "PlayerPrefs.txt";
+        static Dictionary<string, object> values;
 
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static void SetInt(string key, int value) => values[key] = value;
-        public static void SetFloat(string key, float value) => values[key] = value;
-        public static void SetString(string key, string value) => values[key] = value;
-        public static void DeleteAll() => values.Clear();
+        static Dictionary<string, object> Values => values ??= System.IO.File.Exists(path)
+            ? System.IO.File.ReadAllLines(path).Select(l => l.Split('\t', 3)).ToDictionary(p => p[1], p => p[0] == "int" ? int.Parse(p[2], Invariant)
+                : p[0] == "float" ? float.Parse(p[2], Invariant) : (object)p[2])
+            : new Dictionary<string, object>();
+
+        static System.Globalization.CultureInfo Invariant => System.Globalization.CultureInfo.InvariantCulture;
+
+        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static void SetFloat(string key, float value) => Set(key, value);
+        public static void SetString(string key, string value) => Set(key, value);
+
+        public static void DeleteAll()
+        {
+            Values.Clear();
+            Save();
+        }
+
+        static void Set(string key, object value)
+        {
+            Values[key] = value;
+            Save();
+        }
+
+        static void Save() => System.IO.File.WriteAllLines(path, values.Select(p =>
+            (p.Value is int ? "int" : p.Value is float ? "float" : "string") + "\t" + p.Key + "\t" + System.Convert.ToString(p.Value, Invariant)));
     }
 
     // Sign-in is not available here: the local user is never authenticated and no score is reported.
