@@ -128,15 +128,26 @@ void Status()
 {
     var gm = GameManager.Instance;
     var player = gm.GetCurrentPlayer();
+    var character = player.GetComponent<vCharacter>();
     var enemies = GameObject.FindGameObjectsWithTag("Enemy").Count(e => e.GetComponent<vCharacter>().currentHealth > 0);
     var hired = Host.All<v_AICompanion>().Where(c => c.playable && !c.isMainCharacter && c.gameObject.activeInHierarchy).Select(c => c.name);
-    Console.WriteLine($"  {gm.waveLabel.text} | {gm.killLabel.text} | {gm.timeLabel.text} | gold {PlayerWallet.instance.Balance} | "
-        + $"player {player.name} {player.GetComponent<vCharacter>().currentHealth} hp | enemies alive {enemies} | hired: {string.Join(", ", hired)}");
-    var showing = Host.All<CanvasGroup>().Where(g => g.gameObject.activeInHierarchy && g.alpha > 0).Select(g => g.name).ToList();
-    if (gm.nextWaveButton.gameObject.activeInHierarchy)
-        showing.Add("NextWave button");
-    Console.WriteLine($"  showing: {string.Join(", ", showing)} | gates: {string.Join(", ", gm.gates.Select(g => g.name + " " + (Host.LastState(g) ?? "close")))}"
-        + $" | on the ground: {string.Join(", ", UnityEngine.Object.FindObjectsOfType<vMeleeWeapon>().Where(w => w.transform.parent == null).Select(w => w.name))}");
+    Console.WriteLine($"  {gm.waveLabel.text} | {gm.killLabel.text} | {gm.timeLabel.text} | {gm.waveTypeButtonLabel.text} | {gm.joyModeLabel.text} | "
+        + $"{vHUDController.instance.healthText.text} | {UnityEngine.Object.FindObjectOfType<HUDFPS>().GetComponent<Text>().text} | gold {PlayerWallet.instance.Balance} | "
+        + $"enemies alive {enemies} | hired: {Join(hired)}");
+    var spine = player.GetComponentInChildren<SpineObject>().transform;
+    var held = player.GetComponentsInChildren<vMeleeWeapon>().Select(w => w.name + " on " + w.transform.parent.name);
+    var hanging = spine.GetComponentsInChildren<Transform>().Where(t => t.parent == spine && !t.GetComponent<vMeleeWeapon>()).Select(t => t.name);
+    var buttons = new Component[] { gm.nextWaveButton, vHUDController.instance.attackButton, gm.lockOnButton, gm.rewardAdButton.transform }
+        .Where(b => b.gameObject.activeInHierarchy).Select(b => b.name);
+    var playing = Host.All<Animation>().Where(a => a.gameObject.activeInHierarchy && Host.Playing(a) != null).Select(a => a.name);
+    Console.WriteLine($"  player {player.name} {character.currentHealth} hp {character.currentSpirit} spirit | holds: {Join(held)} | also on Spine: {Join(hanging)}"
+        + $" | buttons: {Join(buttons)} | playing: {Join(playing)}");
+    // Each window with its texts in order; a button that takes no clicks now is marked.
+    var showing = Host.All<CanvasGroup>().Where(g => g.gameObject.activeInHierarchy && g.alpha > 0).Select(g => g == gm.hudPanel || g == gm.controlsPanel ? g.name
+        : g.name + " [" + Join(g.GetComponentsInChildren<Text>().Where(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text))
+            .Select(t => t.transform.parent.GetComponent<Button>() is Button b && !Host.Clickable(b) ? t.text + " (no clicks)" : t.text)) + "]");
+    Console.WriteLine($"  showing: {Join(showing)} | gates: {Join(gm.gates.Select(g => g.name + " " + (Host.LastState(g) ?? "close")))}"
+        + $" | on the ground: {Join(UnityEngine.Object.FindObjectsOfType<vMeleeWeapon>().Where(w => w.transform.parent == null).Select(w => w.name))}");
     var log = Host.Log.Skip(logged).Select(l => l.Split('\n')[0]).ToList();
     logged = Host.Log.Count;
     foreach (var l in log.Skip(log.Count - 8))
@@ -144,3 +155,5 @@ void Status()
     if (log.Count > 8)
         Console.WriteLine($"  log: ({log.Count - 8} earlier lines left out)");
 }
+
+string Join(IEnumerable<string> items) => string.Join(", ", items);

@@ -72,7 +72,7 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         public WrapMode wrapMode;
-        [System.NonSerialized] string playing;
+        [System.NonSerialized] internal string playing;
 
         public void Play(string animation) => playing = animation;
         public bool IsPlaying(string animation) => playing == animation;
