@@ -92,7 +92,8 @@ public class WeaponTests : ArenaTest
         Run(1.5f);
         Assert.False(Preferences.GetBool("potion"));
         Assert.Equal(control.rightHandler.defaultHandler, potion.transform.parent);
-        Assert.Equal(Quaternion.identity.ToString(), potion.transform.rotation.ToString());
+        var rotation = potion.transform.rotation;
+        Assert.Equal((0f, 0f, 0f, 1f), (rotation.x, rotation.y, rotation.z, rotation.w));
     }
 
     [Fact]
