@@ -111,7 +111,6 @@ namespace UnityEngine
         public static void Log(object message) => Host.Log.Add(message + "");
     }
 
-    // Kept in memory for the life of the process.
     // Kept between runs in the plain text file PlayerPrefs.txt in the working directory: one "type<tab>key<tab>value" a line.
     public static class PlayerPrefs
     {
