@@ -904,6 +904,7 @@ public class GameManager : MonoBehaviour
 		waveLabel.text = "WAVE: " + currentWave;
 
 		SetWeaponsEnabled(true);
+		Timer.instance.StartTimer();
 
 		StartCoroutine(CreateWave());
 	}
@@ -1317,6 +1318,8 @@ public class GameManager : MonoBehaviour
 				Preferences.SetInt("own_weapon" + sid, num2 + 1);
 
 				Preferences.SetFloat("health" + i + string.Empty, players[i].GetComponent<vCharacter>().currentHealth);
+				Preferences.SetInt("player_weapon" + i, getWeaponIndex(wid));
+				Preferences.SetInt("player_shield" + i, getShieldIndex(sid));
 			}
 			else if (companions[i].activeInHierarchy && companions[i].GetComponent<v_AICompanion>().playable)
 			{
@@ -1329,6 +1332,8 @@ public class GameManager : MonoBehaviour
 				Preferences.SetInt("own_weapon" + sid, num2 + 1);
 
 				Preferences.SetFloat("health" + i + string.Empty, companions[i].GetComponent<vCharacter>().currentHealth);
+				Preferences.SetInt("player_weapon" + i, getWeaponIndex(wid));
+				Preferences.SetInt("player_shield" + i, getShieldIndex(sid));
 
 			}
 		}

@@ -55,6 +55,8 @@ public class PanelTests : ArenaTest
         PlayerPrefs.SetInt("player_weapon0", 0);
         PlayerPrefs.SetInt("player_shield0", 0);
         Load();
+        PlayerPrefs.SetInt("player_weapon0", -1);
+        PlayerPrefs.SetInt("player_shield0", -1);
         StartWave();
         Enemies[0].GetComponent<vCharacter>().TakeDamage(10);
         Player.GetComponent<vCharacter>().TakeDamage(30);
@@ -66,12 +68,16 @@ public class PanelTests : ArenaTest
         Assert.Equal(1, PlayerPrefs.GetInt("own_weapon1"));
         Assert.Equal(1, PlayerPrefs.GetInt("own_weapon11"));
         Assert.Equal(70, PlayerPrefs.GetFloat("health0"));
+        Assert.Equal(0, PlayerPrefs.GetInt("player_weapon0"));
+        Assert.Equal(0, PlayerPrefs.GetInt("player_shield0"));
         var time = PlayerPrefs.GetFloat("time");
         Assert.InRange(time, 5.9f, 6.1f);
 
         Load();
         Assert.Equal("WAVE: 0", Label("waveLabel"));
         Assert.Equal("TIME: 00:0" + (int)time, Label("timeLabel"));
+        Assert.Equal(1, Hands(Player).rightWeapon.uniqueID);
+        Assert.Equal(11, Hands(Player).leftWeapon.uniqueID);
         Player.GetComponent<vCharacter>().TakeDamage(999);
         Host.Frame();
         var game = Game;

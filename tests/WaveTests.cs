@@ -106,9 +106,11 @@ public class WaveTests : ArenaTest
         Load();
         StartWave();
         KillAll();
+        var time = Label("timeLabel");
         Assert.True(Click("StartNextWave"));
         Run(10);
         Assert.Equal("WAVE: 2", Label("waveLabel"));
+        Assert.NotEqual(time, Label("timeLabel"));
         Assert.Equal(2, Enemies.Length);
         Assert.Equal(0, Get<CanvasGroup>("completePanel").alpha);
         Assert.False(Game.rewardAdButton.activeSelf);
