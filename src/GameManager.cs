@@ -678,7 +678,10 @@ public class GameManager : MonoBehaviour
 	{
 		yield return new WaitForSeconds(delay);
 		character.currentHealth = health;
-		FindObjectOfType<vHUDController>().SetParamsImmediately(health);
+		if (character is vThirdPersonController)
+		{
+			FindObjectOfType<vHUDController>().SetParamsImmediately(health);
+		}
 	}
 
 	#endregion
@@ -710,7 +713,8 @@ public class GameManager : MonoBehaviour
 			{
 				companions[i].GetComponent<v_AICompanion>().SetMoveToPoint(companionHiredPoints[i - 1], false);
 			}
-			else
+			// A hired companion under the player's control has its AI body off, and is left as it is.
+			else if (i != currentPlayer)
 			{
 				var position = enemySpawnPoints[0].position;
 				if (!companions[i].activeInHierarchy)
@@ -1222,8 +1226,8 @@ public class GameManager : MonoBehaviour
 			hudPanel.blocksRaycasts = false;
 			pausePanel.gameObject.SetActive(true);
 
-			// Agents are switched off before time is frozen. Resuming switches AI animators back
-			// on after a 0.2 second delay.
+			// Agents are switched off before time is frozen. Resuming switches them and the AI
+			// animators back on after a 0.2 second delay.
 			NavMeshAgent[] agents = FindObjectsOfType<NavMeshAgent>();
 			foreach (var a in agents)
 			{
@@ -1246,6 +1250,10 @@ public class GameManager : MonoBehaviour
 	IEnumerator EnableAI()
 	{
 		yield return new WaitForSeconds(0.2f);
+		foreach (var a in FindObjectsOfType<NavMeshAgent>())
+		{
+			a.enabled = true;
+		}
 		v_AIAnimator[] aias = FindObjectsOfType<v_AIAnimator>();
 		foreach (var a in aias)
 		{

@@ -18,6 +18,11 @@ public class HUDFPS : MonoBehaviour
 
     void Update()
     {
+        // A paused game (timeScale 0) has no frame time to divide by, so its frames are not counted.
+        if (Time.deltaTime == 0f)
+        {
+            return;
+        }
         timeleft -= Time.deltaTime;
         // Divides by real frame time and scales by timeScale, so a slowed game shows a lower rate.
         accum += Time.timeScale / Time.deltaTime;

@@ -61,6 +61,10 @@ public class CompanionTests : ArenaTest
         Assert.Equal("HeroAI(Clone)", Body(0).name);
         Assert.Equal("Hammer", Hands(Body(0)).rightWeapon.name.Replace("(Clone)", ""));
         Assert.Equal(Player.transform, Body(0).GetComponent<v_AICompanion>().followTarget);
+        // The store's walk-in, still under way, leaves the companion under control as it is.
+        Run(5);
+        Assert.True(Player.activeInHierarchy);
+        Assert.Equal(70, Health(Player));
         Assert.True(Click("Hero"));
         Assert.Equal("Hero(Clone)", Player.name);
         Assert.Equal(sword, Hands(Body(1)).rightWeapon);

@@ -45,6 +45,7 @@ public class PanelTests : ArenaTest
         Assert.Equal(1, Time.timeScale);
         Assert.False(Game.pausePanel.gameObject.activeSelf);
         Assert.All(Host.All<v_AIAnimator>().Where(a => a.gameObject.activeInHierarchy), a => Assert.True(a.enabled));
+        Assert.All(Host.All<NavMeshAgent>().Where(a => a.gameObject.activeInHierarchy), a => Assert.True(a.enabled));
         Assert.NotEqual(time, Label("timeLabel"));
         Assert.True(Click("Bank"));
     }
