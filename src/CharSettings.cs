@@ -18,9 +18,9 @@ public class CharSettings : MonoBehaviour {
     /// <summary>
     /// Parameters map in order to characterID, weaponID and shieldID.
     /// </summary>
-    public void SetValues(int _characterD, int _whieldID, int _shieldID) {
-        characterID   = _characterD;
-        weaponID      = _whieldID;
+    public void SetValues(int _characterID, int _weaponID, int _shieldID) {
+        characterID   = _characterID;
+        weaponID      = _weaponID;
         shieldID      = _shieldID; 
     }
 }

@@ -427,9 +427,9 @@ public class GameManager : MonoBehaviour
 		print("SetWeapon--1");
 		RemoveSpineRoot(player1);
 
-		var un1 = player1.GetComponent<CharSettings>().characterID;
-		var un2 = player1.GetComponent<CharSettings>().weaponID;
-		var un3 = player1.GetComponent<CharSettings>().shieldID;
+		var characterID = player1.GetComponent<CharSettings>().characterID;
+		var weaponID = player1.GetComponent<CharSettings>().weaponID;
+		var shieldID = player1.GetComponent<CharSettings>().shieldID;
 		var pos = player1.transform.position;
 		var rot = player1.transform.rotation;
 		float health = player1.GetComponent<vCharacter>().currentHealth;
@@ -452,7 +452,7 @@ public class GameManager : MonoBehaviour
 		player1.SetActive(false);
 
 		player2.SetActive(true);
-		player2.GetComponent<CharSettings>().SetValues(un1, un2, un3);
+		player2.GetComponent<CharSettings>().SetValues(characterID, weaponID, shieldID);
 		player2.GetComponent<vCharacter>().currentHealth = health;
 		player2.transform.position = pos;
 		player2.transform.rotation = rot;
@@ -1320,10 +1320,10 @@ public class GameManager : MonoBehaviour
 				var sid = mm.leftWeapon != null ? mm.leftWeapon.uniqueID : -1;
 				// Each item equipped by an active character adds one to its owned count under its
 				// unique ID.
-				int num = Preferences.GetInt("own_weapon" + wid, 0);
-				Preferences.SetInt("own_weapon" + wid, num + 1);
-				int num2 = Preferences.GetInt("own_weapon" + sid, 0);
-				Preferences.SetInt("own_weapon" + sid, num2 + 1);
+				int weaponCount = Preferences.GetInt("own_weapon" + wid, 0);
+				Preferences.SetInt("own_weapon" + wid, weaponCount + 1);
+				int shieldCount = Preferences.GetInt("own_weapon" + sid, 0);
+				Preferences.SetInt("own_weapon" + sid, shieldCount + 1);
 
 				Preferences.SetFloat("health" + i + string.Empty, players[i].GetComponent<vCharacter>().currentHealth);
 				Preferences.SetInt("player_weapon" + i, getWeaponIndex(wid));
@@ -1334,10 +1334,10 @@ public class GameManager : MonoBehaviour
 				var mm = companions[i].GetComponent<vMeleeManager>();
 				var wid = mm.rightWeapon != null ? mm.rightWeapon.uniqueID : -1;
 				var sid = mm.leftWeapon != null ? mm.leftWeapon.uniqueID : -1;
-				int num = Preferences.GetInt("own_weapon" + wid, 0);
-				Preferences.SetInt("own_weapon" + wid, num + 1);
-				int num2 = Preferences.GetInt("own_weapon" + sid, 0);
-				Preferences.SetInt("own_weapon" + sid, num2 + 1);
+				int weaponCount = Preferences.GetInt("own_weapon" + wid, 0);
+				Preferences.SetInt("own_weapon" + wid, weaponCount + 1);
+				int shieldCount = Preferences.GetInt("own_weapon" + sid, 0);
+				Preferences.SetInt("own_weapon" + sid, shieldCount + 1);
 
 				Preferences.SetFloat("health" + i + string.Empty, companions[i].GetComponent<vCharacter>().currentHealth);
 				Preferences.SetInt("player_weapon" + i, getWeaponIndex(wid));
