@@ -33,7 +33,7 @@ public class CustomWeapon : MonoBehaviour
     {
         print("SetWeapon--0");
         vMeleeManager meleeManager = GetComponent<vMeleeManager>();
-        WeaponType weaponType = ((WeaponType)weaponID);
+        WeaponType weaponType = (WeaponType)weaponID;
         // A bow fills both hands, so it also blocks the shield below.
         bool isBow = weaponType == WeaponType.Bow;
 

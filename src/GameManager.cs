@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using Invector.CharacterController;
 using Invector;
-using System.Collections.Generic;
 
-using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -177,19 +175,19 @@ public class GameManager : MonoBehaviour
 			var comp = LoadCompanion(i, 0, 0, Vector3.zero, Quaternion.Euler(0, 180, 0));
 			companions.Add(comp);
 
-			if (Preferences.GetBool("companion_hired" + i + string.Empty, false))
+			if (Preferences.GetBool("companion_hired" + i, false))
 			{
 				// Hired points are shifted by one because companion slot 0 pairs with the hero.
 				// Companion i stands at companionHiredPoints[i - 1].
 				companions[i].transform.position = companionHiredPoints[i - 1].position;
 				companions[i].transform.forward = companionHiredPoints[i - 1].forward;
 
-				AddWeapons(companions[i], Preferences.GetInt("player_weapon" + i + string.Empty, -1), Preferences.GetInt("player_shield" + i + string.Empty, -1));
+				AddWeapons(companions[i], Preferences.GetInt("player_weapon" + i, -1), Preferences.GetInt("player_shield" + i, -1));
 				AddSpineRoot(companions[i]);
-				health = Preferences.GetFloat("health" + i + string.Empty, companions[i].GetComponent<vCharacter>().maxHealth);
+				health = Preferences.GetFloat("health" + i, companions[i].GetComponent<vCharacter>().maxHealth);
 				StartCoroutine(ChangeParams(companions[i].GetComponent<vCharacter>(), health, 0.3f));
 				// This sets health right away as well as through the delayed ChangeParams above.
-				companions[i].GetComponent<vCharacter>().currentHealth = Preferences.GetFloat("health" + i + string.Empty, companions[i].GetComponent<vCharacter>().maxHealth);
+				companions[i].GetComponent<vCharacter>().currentHealth = Preferences.GetFloat("health" + i, companions[i].GetComponent<vCharacter>().maxHealth);
 
 				companions[i].GetComponentInChildren<NPCAction>().GetComponent<SphereCollider>().enabled = false;
 				companions[i].GetComponent<v_AICompanion>().playable = true;
@@ -204,7 +202,7 @@ public class GameManager : MonoBehaviour
 		merchants = new List<GameObject>();
 		for (int i = 0; i < merchantPrefabs.Length; i++)
 		{
-			var merch = Instantiate(merchantPrefabs[i], Vector3.zero, Quaternion.Euler(0, 180, 0)) as GameObject;
+			var merch = Instantiate(merchantPrefabs[i], Vector3.zero, Quaternion.Euler(0, 180, 0));
 			merchants.Add(merch);
 
 			merchants[i].SetActive(false);
@@ -439,11 +437,11 @@ public class GameManager : MonoBehaviour
 		var rightWeapon = mm.rightWeapon;
 		if (leftWeapon)
 		{
-			leftWeapon.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player1.gameObject);
+			leftWeapon.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player1);
 		}
 		if (rightWeapon)
 		{
-			rightWeapon.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player1.gameObject);
+			rightWeapon.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player1);
 		}
 
 		mm.SetLeftWeapon((GameObject)null);
@@ -459,11 +457,11 @@ public class GameManager : MonoBehaviour
 
 		if (leftWeapon)
 		{
-			leftWeapon.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player2.gameObject);
+			leftWeapon.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player2);
 		}
 		if (rightWeapon)
 		{
-			rightWeapon.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player2.gameObject);
+			rightWeapon.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player2);
 		}
 
 		// Only the body under control keeps a SpineRoot. It was taken off player1 at the start.
@@ -498,7 +496,7 @@ public class GameManager : MonoBehaviour
 		{ // any companion
 			// Companions and enemies copy their AI settings from the first prefab of their kind.
 			// This undoes any earlier archer scaling.
-			var prefab = companionPrefabs[0].gameObject.GetComponent<v_AIController>();
+			var prefab = companionPrefabs[0].GetComponent<v_AIController>();
 			controller.maxDetectDistance = prefab.maxDetectDistance;
 			controller.minDetectDistance = prefab.minDetectDistance;
 
@@ -515,7 +513,7 @@ public class GameManager : MonoBehaviour
 		}
 		else
 		{ // enemies
-			var prefab = enemyPrefabs[0].gameObject.GetComponent<v_AIController>();
+			var prefab = enemyPrefabs[0].GetComponent<v_AIController>();
 			controller.maxDetectDistance = prefab.maxDetectDistance;
 			controller.minDetectDistance = prefab.minDetectDistance;
 
@@ -536,7 +534,7 @@ public class GameManager : MonoBehaviour
 
 	GameObject LoadPlayer(int playerID, int weaponID, int shieldID, Vector3 position, Quaternion rotation, float health = -1.0f)
 	{
-		var player = Instantiate(playerPrefabs[playerID], position, rotation) as GameObject;
+		var player = Instantiate(playerPrefabs[playerID], position, rotation);
 		player.GetComponent<vCharacter>().onDead.AddListener(OnPlayerDead);
 		player.GetComponent<vCharacter>().currentSpirit = playerSpirit;
 
@@ -557,8 +555,8 @@ public class GameManager : MonoBehaviour
 	{
 		if (weaponID >= 0 && weaponID < weaponPrefabs.Length)
 		{
-			var wp = Instantiate(weaponPrefabs[weaponID]) as GameObject;
-			wp.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player.gameObject);
+			var wp = Instantiate(weaponPrefabs[weaponID]);
+			wp.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player);
 			// A bow leaves no hand free, so no shield is added. IDs that are negative or out of
 			// range mean "none".
 			if (wp.GetComponent<vMeleeWeapon>().isBow)
@@ -566,8 +564,8 @@ public class GameManager : MonoBehaviour
 		}
 		if (shieldID >= 0 && shieldID < shieldPrefabs.Length)
 		{
-			var sw = Instantiate(shieldPrefabs[shieldID]) as GameObject;
-			sw.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player.gameObject);
+			var sw = Instantiate(shieldPrefabs[shieldID]);
+			sw.GetComponentInChildren<vCollectableStandalone>().CollectWeapon(player);
 		}
 
 	}
@@ -598,7 +596,7 @@ public class GameManager : MonoBehaviour
 		{
 			return;
 		}
-		vMeleeWeapon wp = (Instantiate(weaponPrefabs[weaponID]) as GameObject).GetComponent<vMeleeWeapon>();
+		vMeleeWeapon wp = Instantiate(weaponPrefabs[weaponID]).GetComponent<vMeleeWeapon>();
 		// The pickup trigger and physics are turned off so the AI's weapon is not collected again
 		// and does not fall.
 		wp.GetComponentInChildren<vCollectableStandalone>().GetComponent<SphereCollider>().enabled = false;
@@ -636,7 +634,7 @@ public class GameManager : MonoBehaviour
 		{
 			return;
 		}
-		vMeleeWeapon sw = (Instantiate(shieldPrefabs[shieldID]) as GameObject).GetComponent<vMeleeWeapon>();
+		vMeleeWeapon sw = Instantiate(shieldPrefabs[shieldID]).GetComponent<vMeleeWeapon>();
 		sw.GetComponentInChildren<vCollectableStandalone>().GetComponent<SphereCollider>().enabled = false;
 		sw.GetComponent<Rigidbody>().isKinematic = true;
 		sw.GetComponent<BoxCollider>().enabled = false;
@@ -652,7 +650,7 @@ public class GameManager : MonoBehaviour
 	{
 		Transform spine = go.GetComponentInChildren<SpineObject>().transform;
 
-		Transform root = (new GameObject("SpineRoot")).transform;
+		Transform root = new GameObject("SpineRoot").transform;
 		root.SetParent(spine.parent);
 		root.localPosition = Vector3.zero;
 		root.localRotation = Quaternion.Euler(0, 0, 0);
@@ -772,7 +770,7 @@ public class GameManager : MonoBehaviour
 	public void OnCompanionHired(GameObject comp)
 	{
 		comp.GetComponent<v_AICompanion>().playable = true;
-		Preferences.SetBool("companion_hired" + comp.GetComponentInParent<CharSettings>().characterID + string.Empty, true);
+		Preferences.SetBool("companion_hired" + comp.GetComponentInParent<CharSettings>().characterID, true);
 		// Stops any running LeanTween on the companion before it is sent to its hired point.
 		LeanTween.cancel(comp);
 		comp.GetComponent<v_AICompanion>().SetMoveToPoint(companionHiredPoints[comp.GetComponentInParent<CharSettings>().characterID - 1], false);
@@ -929,7 +927,7 @@ public class GameManager : MonoBehaviour
 		enemiesLeft = Mathf.Min(currentWave, 10);
 		for (int i = 0; i < enemiesLeft; i++)
 		{
-			var enemy = Instantiate(enemyPrefabs[currentID], enemySpawnPoints[currentPoint].position, enemySpawnPoints[currentPoint].rotation) as GameObject;
+			var enemy = Instantiate(enemyPrefabs[currentID], enemySpawnPoints[currentPoint].position, enemySpawnPoints[currentPoint].rotation);
 			// Random.Range on ints leaves out the top value, so each wave adds 5 to 9 health. Wave
 			// 12 with a roll of 7 gives 80 + 84 = 164. Wave 40 with a roll of 9 gives 440, capped
 			// to 350.
@@ -1062,7 +1060,7 @@ public class GameManager : MonoBehaviour
 
 		// The hired flag is cleared for the dead character's ID, including ID 0 when the hero
 		// dies.
-		Preferences.SetBool("companion_hired" + target.GetComponentInParent<CharSettings>().characterID + string.Empty, false);
+		Preferences.SetBool("companion_hired" + target.GetComponentInParent<CharSettings>().characterID, false);
 
 	}
 
@@ -1110,7 +1108,7 @@ public class GameManager : MonoBehaviour
 			OnWaveFinished();
 		}
 		DropWeapons(target);
-		Destroy(target.gameObject, 3.0f);
+		Destroy(target, 3.0f);
 
 		kills++;
 		killLabel.text = "KILL: " + kills;
@@ -1325,7 +1323,7 @@ public class GameManager : MonoBehaviour
 				int shieldCount = Preferences.GetInt("own_weapon" + sid, 0);
 				Preferences.SetInt("own_weapon" + sid, shieldCount + 1);
 
-				Preferences.SetFloat("health" + i + string.Empty, players[i].GetComponent<vCharacter>().currentHealth);
+				Preferences.SetFloat("health" + i, players[i].GetComponent<vCharacter>().currentHealth);
 				Preferences.SetInt("player_weapon" + i, getWeaponIndex(wid));
 				Preferences.SetInt("player_shield" + i, getShieldIndex(sid));
 			}
@@ -1339,7 +1337,7 @@ public class GameManager : MonoBehaviour
 				int shieldCount = Preferences.GetInt("own_weapon" + sid, 0);
 				Preferences.SetInt("own_weapon" + sid, shieldCount + 1);
 
-				Preferences.SetFloat("health" + i + string.Empty, companions[i].GetComponent<vCharacter>().currentHealth);
+				Preferences.SetFloat("health" + i, companions[i].GetComponent<vCharacter>().currentHealth);
 				Preferences.SetInt("player_weapon" + i, getWeaponIndex(wid));
 				Preferences.SetInt("player_shield" + i, getShieldIndex(sid));
 
