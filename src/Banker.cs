@@ -101,7 +101,7 @@ public class Banker : MonoBehaviour
         returnValues[2] = originalValue * 0.5f;
         returnValues[3] = originalValue;
         // Assumes returnCreditButtons holds at least four buttons, one per repayment option.
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < returnValues.Length; i++)
         {
             returnCreditButtons[i].GetComponentInChildren<Text>().text = returnValues[i] + "";
             // A button is enabled only when the wallet can cover that amount.

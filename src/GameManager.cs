@@ -653,7 +653,7 @@ public class GameManager : MonoBehaviour
 		Transform root = new GameObject("SpineRoot").transform;
 		root.SetParent(spine.parent);
 		root.localPosition = Vector3.zero;
-		root.localRotation = Quaternion.Euler(0, 0, 0);
+		root.localRotation = Quaternion.identity;
 
 		spine.parent = root;
 	}

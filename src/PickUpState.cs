@@ -53,7 +53,7 @@ public class PickUpState : StateMachineBehaviour {
                     potionT.localPosition = Vector3.zero;          
 		            // World rotation is zeroed, not local, so the potion ends upright whatever the
 		            // hand's orientation.
-		            potionT.rotation      = Quaternion.Euler(0,0,0);
+		            potionT.rotation      = Quaternion.identity;
                     break;
             }
 		}

@@ -52,7 +52,7 @@ public class ShowWeaponState : StateMachineBehaviour
                     // handler's pose exactly.
                     manager.rightWeapon.transform.SetParent(control.rightHandler.defaultHandler);
                     manager.rightWeapon.transform.localPosition = Vector3.zero;
-                    manager.rightWeapon.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
+                    manager.rightWeapon.transform.localRotation = Quaternion.identity;
                     break;
                 // Bow and TwoWeapons both move the left item too, matching how they were
                 // holstered.
@@ -60,15 +60,15 @@ public class ShowWeaponState : StateMachineBehaviour
                 case WeaponType.TwoWeapons:
                     manager.rightWeapon.transform.SetParent(control.rightHandler.defaultHandler);
                     manager.rightWeapon.transform.localPosition = Vector3.zero;
-                    manager.rightWeapon.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
+                    manager.rightWeapon.transform.localRotation = Quaternion.identity;
                     manager.leftWeapon.transform.SetParent(control.leftHandler.defaultHandler);
                     manager.leftWeapon.transform.localPosition = Vector3.zero;
-                    manager.leftWeapon.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
+                    manager.leftWeapon.transform.localRotation = Quaternion.identity;
                     break;
                 case WeaponType.OneShield:
                     manager.leftWeapon.transform.SetParent(control.leftHandler.defaultHandler);
                     manager.leftWeapon.transform.localPosition = Vector3.zero;
-                    manager.leftWeapon.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
+                    manager.leftWeapon.transform.localRotation = Quaternion.identity;
                     break;
             }                
         }
