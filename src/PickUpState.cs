@@ -39,10 +39,7 @@ public class PickUpState : StateMachineBehaviour {
 
             switch (objectType) {
                 case ObjectType.Weapon:
-                    if (objectType == ObjectType.Weapon)
-                    {
-                        controller.TriggerAction(controller.triggerAction);
-                    }
+                    controller.TriggerAction(controller.triggerAction);
                     break;
                 case ObjectType.Potion:
                     vCollectMeleeControl collectMeleeControl = animator.GetComponent<vCollectMeleeControl>();
